@@ -15,6 +15,7 @@ public sealed record Finding(string Category,string Name,string Status,string Va
 public sealed record ToolSpec(string Id,string Name,string Description,bool Risky,bool RequiresAdmin);
 public sealed record ToolResult(bool Success,string Message,string Output="");
 public sealed record ActionRecord(DateTime At,string Tool,string Target,bool Success,string Message);
+public sealed record GaugeSpec(string Label,string Token,string Detail);
 /// <summary>
 /// A new snapshot is stamped with the local time, an empty findings list and an empty error string.
 /// </summary>
