@@ -12,5 +12,5 @@ public interface IProductAdapter
     string InventoryTitle { get; }
     IReadOnlyList<ToolSpec> Tools { get; }
     Task<ScanSnapshot> ScanAsync(ForgeSettings settings, CancellationToken ct = default);
-    Task<ToolResult> RunAsync(string toolId, Finding target, ForgeSettings settings, CancellationToken ct = default);
+    Task<ToolResult> RunAsync(string toolId, Finding? target, ForgeSettings settings, CancellationToken ct = default);
 }
