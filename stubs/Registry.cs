@@ -31,14 +31,16 @@ public sealed class RegistryKey : IDisposable
     }
 
     public string[] GetSubKeyNames() => Directory.GetDirectories(folder).Select(Path.GetFileName).ToArray()!;
-    public object? GetValue(string name) => File.Exists(Path.Combine(folder, name)) ? File.ReadAllText(Path.Combine(folder, name)) : null;
-    public void SetValue(string name, object value) => File.WriteAllText(Path.Combine(folder, name), value.ToString());
+    public object? GetValue(string name) => File.Exists(ValueFile(name)) ? File.ReadAllText(ValueFile(name)) : null;
+    public void SetValue(string name, object value) => File.WriteAllText(ValueFile(name), value.ToString());
 
     public void DeleteValue(string name, bool throwOnMissing)
     {
-        if (throwOnMissing && !File.Exists(Path.Combine(folder, name))) throw new ArgumentException("No value exists with that name.", nameof(name));
-        File.Delete(Path.Combine(folder, name));
+        if (throwOnMissing && !File.Exists(ValueFile(name))) throw new ArgumentException("No value exists with that name.", nameof(name));
+        File.Delete(ValueFile(name));
     }
+
+    private string ValueFile(string name) => Path.Combine(folder, name);
 
     public void Dispose() { }
 }
