@@ -56,7 +56,7 @@ public sealed class RadialGauge : FrameworkElement
         }
         // Without ValueText, the clamped value is shown rounded, so 42.6 shows "43%".
         DrawText(dc, string.IsNullOrWhiteSpace(ValueText) ? $"{v:0}%" : ValueText, 27, FontWeights.SemiBold, center.Y - 22, Brushes.White);
-        DrawText(dc, Label.ToUpperInvariant(), 11, FontWeights.SemiBold, center.Y + 12, Accent);
+        DrawText(dc, Label?.ToUpperInvariant(), 11, FontWeights.SemiBold, center.Y + 12, Accent);
         DrawText(dc, Detail, 10, FontWeights.Normal, center.Y + 33, new SolidColorBrush(Color.FromRgb(142,156,178)));
     }
     /// <summary>
