@@ -49,7 +49,7 @@ new ToolSpec("open-settings","Open Windows Update settings","Opens the official 
 public async Task<ScanSnapshot> ScanAsync(ForgeSettings s,CancellationToken ct=default){var x=new ScanSnapshot();try{
 // A restart counts as pending if either servicing registry key exists; the values inside the keys
 // are not read.
-var pending=Microsoft.Win32.Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Microsoft\Windows\CurrentVersion\WindowsUpdate\Auto Update\RebootRequired")!=null||Microsoft.Win32.Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Microsoft\Windows\CurrentVersion\Component Based Servicing\RebootPending")!=null;
+using var required=Microsoft.Win32.Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Microsoft\Windows\CurrentVersion\WindowsUpdate\Auto Update\RebootRequired");using var rebootPending=Microsoft.Win32.Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Microsoft\Windows\CurrentVersion\Component Based Servicing\RebootPending");var pending=required!=null||rebootPending!=null;
 x.Findings.Add(new("Windows Update","Pending restart",pending?"Review":"OK",pending?"Yes":"No","Detected from Windows servicing registry markers.","Windows servicing",pending?"Review":"Normal"));
 // The regex takes the word after the numeric state code. For example, "STATE : 4 RUNNING" gives
 // "RUNNING", which becomes status OK and risk Normal. "STOPPED" gives status Info and risk Info.
@@ -128,10 +128,11 @@ static async Task<ToolResult> WingetExport(CancellationToken ct){var folder=Path
 /// <summary>
 /// One stamp is shared by both renamed folders. With $ErrorActionPreference set to Stop, a failed
 /// Stop-Service ends the script before any rename. The renames use SilentlyContinue, so a missing
-/// folder does not stop the services from starting again, in the reverse of their stop order. The
+/// folder does not stop the services from starting again, in the reverse of their stop order. A
+/// folder still in place after its rename fails the result once the services have started again. The
 /// script never deletes anything.
 /// </summary>
-static async Task<ToolResult> ResetCache(CancellationToken ct){string stamp=DateTime.Now.ToString("yyyyMMdd-HHmmss");string script=$"$ErrorActionPreference='Stop';Stop-Service wuauserv,bits,cryptsvc -Force;Rename-Item -LiteralPath $env:windir\\SoftwareDistribution -NewName 'SoftwareDistribution.UpdateForge-{stamp}' -ErrorAction SilentlyContinue;Rename-Item -LiteralPath $env:windir\\System32\\catroot2 -NewName 'catroot2.UpdateForge-{stamp}' -ErrorAction SilentlyContinue;Start-Service cryptsvc,bits,wuauserv";var r=await Command.Run("powershell.exe","-NoProfile -ExecutionPolicy Bypass -Command \""+script+"\"",ct);return r.Success?new(true,"Windows Update caches were reset; prior folders were preserved with UpdateForge timestamps.",r.Output):new(false,"Update cache reset failed. Preserved timestamped folders were not deleted.",r.Output);}
+static async Task<ToolResult> ResetCache(CancellationToken ct){string stamp=DateTime.Now.ToString("yyyyMMdd-HHmmss");string script=$"$ErrorActionPreference='Stop';Stop-Service wuauserv,bits,cryptsvc -Force;Rename-Item -LiteralPath $env:windir\\SoftwareDistribution -NewName 'SoftwareDistribution.UpdateForge-{stamp}' -ErrorAction SilentlyContinue;Rename-Item -LiteralPath $env:windir\\System32\\catroot2 -NewName 'catroot2.UpdateForge-{stamp}' -ErrorAction SilentlyContinue;$left=Test-Path -LiteralPath $env:windir\\SoftwareDistribution,$env:windir\\System32\\catroot2;Start-Service cryptsvc,bits,wuauserv;if($left -contains $true){{exit 1}}";var r=await Command.Run("powershell.exe","-NoProfile -ExecutionPolicy Bypass -Command \""+script+"\"",ct);return r.Success?new(true,"Windows Update caches were reset; prior folders were preserved with UpdateForge timestamps.",r.Output):new(false,"Update cache reset failed. Preserved timestamped folders were not deleted.",r.Output);}
 /// <summary>
 /// Get returns an empty string for a missing property. Apps lazily walks four combinations of hive
 /// and view, machine 64-bit first. It skips entries with no DisplayName and removes duplicates by
