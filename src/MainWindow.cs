@@ -173,7 +173,7 @@ public sealed class MainWindow:Window
         // shown.
         var gg=new System.Windows.Controls.Primitives.UniformGrid{Columns=4};gauges.Clear();
         foreach(var spec in e.Gauges)
-        {var n=new RadialGauge{Width=235,Height=184,Label=spec.Label,ValueText="—",Detail=spec.Detail,Accent=B("#2DE2E6")};gauges[spec.Label]=n;gg.Children.Add(new Border{Style=(Style)FindResource("CardStyle"),Margin=new(5),Padding=new(2),Child=n});}
+        {var gauge=new RadialGauge{Width=235,Height=184,Label=spec.Label,ValueText="—",Detail=spec.Detail,Accent=B("#2DE2E6")};gauges[spec.Label]=gauge;gg.Children.Add(new Border{Style=(Style)FindResource("CardStyle"),Margin=new(5),Padding=new(2),Child=gauge});}
         panel.Children.Add(gg);
         // At most three workflow columns; with two workflows the grid uses two columns.
         var wf=new System.Windows.Controls.Primitives.UniformGrid{Columns=Math.Min(3,e.Workflows.Count)};
@@ -214,7 +214,7 @@ public sealed class MainWindow:Window
         // case-insensitively against name, value, details and path joined together, and the
         // category must equal the selected text unless it is "All".
         void refresh(){grid.Items.Filter=item=>{var o=(Finding)item;return(string.IsNullOrWhiteSpace(search.Text)||(o.Name+o.Value+o.Details+o.Path).Contains(search.Text,StringComparison.OrdinalIgnoreCase))&&(category.Text=="All"||o.Category==category.Text);};}
-        panel.Children.Add(Card("FILTERS",new WrapPanel{Children={(UIElement)L("Search"),search,(UIElement)L("Category"),category,Btn("APPLY",refresh,false),Btn("CLEAR",()=>{search.Clear();category.SelectedIndex=0;grid?.Items.Refresh();},false)}}));
+        panel.Children.Add(Card("FILTERS",new WrapPanel{Children={L("Search"),search,L("Category"),category,Btn("APPLY",refresh,false),Btn("CLEAR",()=>{search.Clear();category.SelectedIndex=0;grid?.Items.Refresh();},false)}}));
         // The grid is replaced on each visit, which also drops any earlier selection used as a
         // tool target.
         grid=GridFor(findings);grid.Columns.Add(C("Category","Category",150));grid.Columns.Add(C("Name","Name",230));grid.Columns.Add(C("Status","Status",110));grid.Columns.Add(C("Value","Value",190));grid.Columns.Add(C("Risk","Risk",100));grid.Columns.Add(C("Details","Details",390));grid.Columns.Add(C("Path / target","Path",390));
@@ -269,10 +269,10 @@ public sealed class MainWindow:Window
         // combo box always has a valid selection.
         if(!ForgeExperience.For(adapter.Brand).Pets.Contains(settings.PetCharacter)){settings.PetCharacter="Robot";chars.SelectedItem="Robot";}
         panel.Children.Add(Card("SYSTEM",new StackPanel{Children={startup,alwaysAdmin,close,monitor,minutesText,minutes}}));
-        panel.Children.Add(Card("PRODUCT INPUTS",new StackPanel{Children={new WrapPanel{Children={(UIElement)L("Primary scope / root"),root}},new WrapPanel{Children={(UIElement)L("Endpoints / workspace"),endpoints}}}}));
+        panel.Children.Add(Card("PRODUCT INPUTS",new StackPanel{Children={new WrapPanel{Children={L("Primary scope / root"),root}},new WrapPanel{Children={L("Endpoints / workspace"),endpoints}}}}));
         // TEST PET applies the chosen character to the in-memory settings and shows the pet, but
         // it saves nothing.
-        panel.Children.Add(Card("DISPLAY & RESOURCE PET",new StackPanel{Children={osdCheck,petCheck,new WrapPanel{Children={(UIElement)L("Character"),chars,Btn("TEST PET",()=>{settings.PetCharacter=chars.Text;ShowPet();})}},T("Robot is always available. Additional characters are themed for this Forge.",12,FontWeights.Normal,"#9FB8D8")}}));
+        panel.Children.Add(Card("DISPLAY & RESOURCE PET",new StackPanel{Children={osdCheck,petCheck,new WrapPanel{Children={L("Character"),chars,Btn("TEST PET",()=>{settings.PetCharacter=chars.Text;ShowPet();})}},T("Robot is always available. Additional characters are themed for this Forge.",12,FontWeights.Normal,"#9FB8D8")}}));
         panel.Children.Add(Btn("SAVE SETTINGS",()=>{
             settings.StartWithWindows=startup.IsChecked==true;settings.AlwaysAdmin=alwaysAdmin.IsChecked==true;settings.CloseToTray=close.IsChecked==true;settings.Monitor=monitor.IsChecked==true;
             settings.OsdEnabled=osdCheck.IsChecked==true;settings.PetEnabled=petCheck.IsChecked==true;settings.PetCharacter=chars.Text;
@@ -514,7 +514,7 @@ public sealed class MainWindow:Window
     /// Parses a color string into a new solid brush on every call, and throws if the string is not
     /// a valid color.
     /// </summary>
-    private static System.Windows.Media.SolidColorBrush B(string h)=>new System.Windows.Media.SolidColorBrush((System.Windows.Media.Color)System.Windows.Media.ColorConverter.ConvertFromString(h));
+    private static SolidColorBrush B(string h)=>new SolidColorBrush((Color)ColorConverter.ConvertFromString(h));
 
     private static DataGrid GridFor(System.Collections.IEnumerable s)=>
         new()
