@@ -46,29 +46,29 @@ new ToolSpec("open-settings","Open Windows Update settings","Opens the official 
 /// Steps run in order inside one try block, so an exception in any step skips the steps after it.
 /// It also sets Error, while the findings already added stay in the snapshot.
 /// </summary>
-public async Task<ScanSnapshot> ScanAsync(ForgeSettings s,CancellationToken ct=default){var x=new ScanSnapshot();try{
+public async Task<ScanSnapshot> ScanAsync(ForgeSettings s,CancellationToken ct=default){var snapshot=new ScanSnapshot();try{
 // A restart counts as pending if either servicing registry key exists; the values inside the keys
 // are not read.
 using var required=Microsoft.Win32.Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Microsoft\Windows\CurrentVersion\WindowsUpdate\Auto Update\RebootRequired");using var rebootPending=Microsoft.Win32.Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Microsoft\Windows\CurrentVersion\Component Based Servicing\RebootPending");var pending=required!=null||rebootPending!=null;
-x.Findings.Add(new("Windows Update","Pending restart",pending?"Review":"OK",pending?"Yes":"No","Detected from Windows servicing registry markers.","Windows servicing",pending?"Review":"Normal"));
+snapshot.Findings.Add(new("Windows Update","Pending restart",pending?"Review":"OK",pending?"Yes":"No","Detected from Windows servicing registry markers.","Windows servicing",pending?"Review":"Normal"));
 // The regex takes the word after the numeric state code. For example, "STATE : 4 RUNNING" gives
 // "RUNNING", which becomes status OK and risk Normal. "STOPPED" gives status Info and risk Info.
 // If nothing matches, the state is empty, so the value becomes "Unavailable" with risk Normal.
-foreach(var svc in new[]{"wuauserv","bits","cryptsvc"}){var sc=await Command.Run("sc.exe","query "+svc,ct);var state=Regex.Match(sc.Output,@"STATE\s+:\s+\d+\s+(\w+)").Groups[1].Value;x.Findings.Add(new("Services",svc,state=="RUNNING"?"OK":"Info",state==""?"Unavailable":state,"Windows update-related service state.",svc,state=="STOPPED"?"Info":"Normal"));}
+foreach(var svc in new[]{"wuauserv","bits","cryptsvc"}){var sc=await Command.Run("sc.exe","query "+svc,ct);var state=Regex.Match(sc.Output,@"STATE\s+:\s+\d+\s+(\w+)").Groups[1].Value;snapshot.Findings.Add(new("Services",svc,state=="RUNNING"?"OK":"Info",state==""?"Unavailable":state,"Windows update-related service state.",svc,state=="STOPPED"?"Info":"Normal"));}
 // ConvertTo-Json writes a single object rather than an array when only one hotfix comes back, so
 // the root is wrapped into a one-element array. Output that cannot be parsed, such as empty
 // output, produces one Warning row instead of history rows.
-var history=await Command.Ps("Get-HotFix|Sort InstalledOn -Descending|Select -First 25 HotFixID,Description,InstalledOn|ConvertTo-Json -Compress",ct);try{using var doc=JsonDocument.Parse(history);var roots=doc.RootElement.ValueKind==JsonValueKind.Array?doc.RootElement.EnumerateArray().ToArray():new[]{doc.RootElement};foreach(var e in roots){var id=Get(e,"HotFixID");var desc=Get(e,"Description");var at=Get(e,"InstalledOn");x.Findings.Add(new("Windows History",id,"Installed",at,desc,"Installed update","Normal"));}}catch{x.Findings.Add(new("Windows History","Hotfix history","Unavailable","","History requires permissions not available in this session.","Get-HotFix","Warning"));}
-foreach(var f in Apps())x.Findings.Add(f);
+var history=await Command.Ps("Get-HotFix|Sort InstalledOn -Descending|Select -First 25 HotFixID,Description,InstalledOn|ConvertTo-Json -Compress",ct);try{using var doc=JsonDocument.Parse(history);var roots=doc.RootElement.ValueKind==JsonValueKind.Array?doc.RootElement.EnumerateArray().ToArray():new[]{doc.RootElement};foreach(var e in roots){var id=Get(e,"HotFixID");var desc=Get(e,"Description");var at=Get(e,"InstalledOn");snapshot.Findings.Add(new("Windows History",id,"Installed",at,desc,"Installed update","Normal"));}}catch{snapshot.Findings.Add(new("Windows History","Hotfix history","Unavailable","","History requires permissions not available in this session.","Get-HotFix","Warning"));}
+foreach(var f in Apps())snapshot.Findings.Add(f);
 // Table columns are split on runs of two or more spaces, and header, separator and summary lines
 // are skipped. For example, "Foo App  Foo.App  1.0  1.2  winget" gives name "Foo App", path
 // "Foo.App", value "1.0 → 1.2" and source "winget". Lines with fewer than four columns are
 // ignored, and the source falls back to "winget" when there is no fifth column.
-var winget=await Command.Run("winget.exe","upgrade --accept-source-agreements --disable-interactivity",ct);if(winget.Success)foreach(var line in winget.Output.Split('\n')){var p=Regex.Split(line.Trim(),@"\s{2,}");if(p.Length>=4&&!line.StartsWith("Name")&&!line.StartsWith("-")&&!line.Contains("upgrades available",StringComparison.OrdinalIgnoreCase)){var id=p[1];x.Findings.Add(new("Available Updates",p[0],"Update available",p[2]+" → "+p[3],p.Length>4?p[4]:"winget",id,"Review"));}}else x.Findings.Add(new("Applications","winget","Unavailable","",winget.Message,"winget.exe","Info"));
+var winget=await Command.Run("winget.exe","upgrade --accept-source-agreements --disable-interactivity",ct);if(winget.Success)foreach(var line in winget.Output.Split('\n')){var p=Regex.Split(line.Trim(),@"\s{2,}");if(p.Length>=4&&!line.StartsWith("Name")&&!line.StartsWith("-")&&!line.Contains("upgrades available",StringComparison.OrdinalIgnoreCase)){snapshot.Findings.Add(new("Available Updates",p[0],"Update available",p[2]+" → "+p[3],p.Length>4?p[4]:"winget",p[1],"Review"));}}else snapshot.Findings.Add(new("Applications","winget","Unavailable","",winget.Message,"winget.exe","Info"));
 // Counts how many times "Published Name" appears, case-insensitively, in the enumeration output,
 // which gives one hit per listed driver package.
-var drivers=await Command.Run("pnputil.exe","/enum-drivers",ct);var count=Regex.Matches(drivers.Output,"Published Name",RegexOptions.IgnoreCase).Count;x.Findings.Add(new("Drivers","Third-party driver packages","Info",count.ToString(),"Inventory from Windows PnPUtil. UpdateForge does not scrape unsafe third-party driver sites.","Driver Store","Info"));
-}catch(Exception e){x.Error=e.Message;}return x;}
+var drivers=await Command.Run("pnputil.exe","/enum-drivers",ct);var count=Regex.Matches(drivers.Output,"Published Name",RegexOptions.IgnoreCase).Count;snapshot.Findings.Add(new("Drivers","Third-party driver packages","Info",count.ToString(),"Inventory from Windows PnPUtil. UpdateForge does not scrape unsafe third-party driver sites.","Driver Store","Info"));
+}catch(Exception e){snapshot.Error=e.Message;}return snapshot;}
 /// <summary>
 /// Tools that need a target or a file check their inputs first and return a failed ToolResult
 /// without running anything. Most other arms return Command.Run's result unchanged.
