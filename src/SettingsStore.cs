@@ -8,18 +8,18 @@ namespace UpdateForgeUltimate;
 /// The UPDATEFORGE_DATA environment variable overrides the default folder under local application
 /// data. All paths are fixed once, when the class is first used.
 /// </summary>
-public static class SettingsStore{public static string DataDirectory=>Dir;static readonly string Dir=Environment.GetEnvironmentVariable("UPDATEFORGE_DATA")??Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData),"VALDETIX Software","UpdateForge Ultimate");static readonly string Settings=Path.Combine(Dir,"settings.json");static readonly string History=Path.Combine(Dir,"history.json");static readonly string SnapshotFile=Path.Combine(Dir,"snapshot.json");
+public static class SettingsStore{public static string DataDirectory=>Dir;static readonly string Dir=Environment.GetEnvironmentVariable("UPDATEFORGE_DATA")??Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData),"VALDETIX Software","UpdateForge Ultimate");static readonly string SettingsFile=Path.Combine(Dir,"settings.json");static readonly string HistoryFile=Path.Combine(Dir,"history.json");static readonly string SnapshotFile=Path.Combine(Dir,"snapshot.json");
 /// <summary>
 /// A missing, empty or corrupt file yields default settings instead of an exception.
 /// </summary>
-public static ForgeSettings Load(){try{return File.Exists(Settings)?JsonSerializer.Deserialize<ForgeSettings>(File.ReadAllText(Settings))??new():new();}catch{return new();}}
-public static void Save(ForgeSettings s){Directory.CreateDirectory(Dir);File.WriteAllText(Settings,JsonSerializer.Serialize(s,new JsonSerializerOptions{WriteIndented=true}));}
-public static List<ActionRecord> LoadHistory(){try{return File.Exists(History)?JsonSerializer.Deserialize<List<ActionRecord>>(File.ReadAllText(History))??new():new();}catch{return new();}}
+public static ForgeSettings Load(){try{return File.Exists(SettingsFile)?JsonSerializer.Deserialize<ForgeSettings>(File.ReadAllText(SettingsFile))??new():new();}catch{return new();}}
+public static void Save(ForgeSettings s){Directory.CreateDirectory(Dir);File.WriteAllText(SettingsFile,JsonSerializer.Serialize(s,new JsonSerializerOptions{WriteIndented=true}));}
+public static List<ActionRecord> LoadHistory(){try{return File.Exists(HistoryFile)?JsonSerializer.Deserialize<List<ActionRecord>>(File.ReadAllText(HistoryFile))??new():new();}catch{return new();}}
 /// <summary>
 /// Each call reads the whole history, puts the new record first and keeps only the newest 1000
 /// before rewriting the file.
 /// </summary>
-public static void Add(ActionRecord a){var list=LoadHistory();list.Insert(0,a);if(list.Count>1000)list=list.Take(1000).ToList();Directory.CreateDirectory(Dir);File.WriteAllText(History,JsonSerializer.Serialize(list,new JsonSerializerOptions{WriteIndented=true}));}
+public static void Add(ActionRecord a){var list=LoadHistory();list.Insert(0,a);if(list.Count>1000)list=list.Take(1000).ToList();Directory.CreateDirectory(Dir);File.WriteAllText(HistoryFile,JsonSerializer.Serialize(list,new JsonSerializerOptions{WriteIndented=true}));}
 public static void Snapshot(ScanSnapshot s){Directory.CreateDirectory(Dir);File.WriteAllText(SnapshotFile,JsonSerializer.Serialize(s,new JsonSerializerOptions{WriteIndented=true}));}
 /// <summary>
 /// The value quotes the executable path and adds --startup. Deleting passes false, so a missing
