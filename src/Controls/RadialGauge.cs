@@ -64,7 +64,7 @@ public sealed class RadialGauge : FrameworkElement
     /// increasing angles run clockwise.
     /// </summary>
     private static Point PointAt(Point c, double r, double deg) { double a = deg * Math.PI / 180; return new Point(c.X + Math.Cos(a) * r, c.Y + Math.Sin(a) * r); }
-    private void DrawText(DrawingContext dc, string text, double size, FontWeight weight, double y, Brush brush)
+    private void DrawText(DrawingContext dc, string? text, double size, FontWeight weight, double y, Brush brush)
     {
         FormattedText t = new(text ?? "", CultureInfo.CurrentCulture, FlowDirection.LeftToRight, new Typeface(new FontFamily("Segoe UI Variable Text"), FontStyles.Normal, weight, FontStretches.Normal), size, brush, VisualTreeHelper.GetDpi(this).PixelsPerDip);
         // Centres each line horizontally. The y argument is the top of the text, not its baseline.
